@@ -409,6 +409,7 @@ namespace S7Exporter
                 POULangage = UnitLanguage.REDIRECTION;
 
                 Stn.Export(POUXMLFile);
+                ExportSuperConf(Stn, Path.ChangeExtension(POUXMLFile, ".xml"));
 
                 POUXMLFile = Path.GetFileName(POUXMLFile);
 

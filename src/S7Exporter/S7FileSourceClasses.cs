@@ -116,6 +116,7 @@ namespace S7Exporter
                     string[] comps = Line.Split(' ');
                     BlockKind = comps[0];
                     SourceName = "";
+                    BlockAddress = null;
                     for (int u = 1 ; u < comps.Length ; u++)
                     {
                         if (comps[u].Trim().Length > 0)
@@ -166,9 +167,6 @@ namespace S7Exporter
                         if (!String.IsNullOrEmpty(BlockAddress))
                         {
                             source.DefineBlockAddress(BlockAddress);
-                            // Cleared only after use, so an address read inside a block that was
-                            // not stored can carry over to the next block.
-                            BlockAddress = null;
                         }
                         sources.Add(SourceName, source);
                     }

@@ -29,39 +29,6 @@ namespace S7HCOM_XLib
     }
 
     /// <summary>
-    /// Values are fixed by the COM library and skip 3 and 4; they must not be renumbered.
-    /// </summary>
-    public enum STATIONTYPE
-    {
-        S7_STATION_300 = 1,
-        S7_STATION_400 = 2,
-        S7_STATION_300PC = 5,
-        S7_STATION_400PC = 6,
-    }
-
-    public enum S7_CHANNEL_TYPE
-    {
-        S7_SHARED_DB = 0,
-        S7_NON_SHARED_DB = 1,
-    }
-
-    /// <summary>
-    /// No explicit values, so members take 0 upward in this order; reordering changes what each COM
-    /// value maps to.
-    /// </summary>
-    public enum S7ConnType
-    {
-        S7ConnType_ISO,
-        S7ConnType_ISO_TCP,
-        S7ConnType_FDL,
-        S7ConnType_FMS,
-        S7ConnType_HTTP,
-        S7ConnType_ISO_TCP_R,
-        S7ConnType_NamedConnection,
-        S7ConnType_S5_TF_OP,
-    };
-
-    /// <summary>
     /// Only the members used are declared; each keeps its original dispatch id, which is why the
     /// ids have gaps.
     /// </summary>
