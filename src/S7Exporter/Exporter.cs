@@ -404,12 +404,15 @@ namespace S7Exporter
                 POUXMLFile = GetUniqFilePath(Mdl.Name +".cfg");
                 POUSCLFile = null;
                 // The unit is named after the station, while the file is named after the module.
-                POUName = Stn.Name;
+                POUName = Stn?.Name;
                 POUType = UnitType.Undetermined;
                 POULangage = UnitLanguage.REDIRECTION;
 
-                Stn.Export(POUXMLFile);
-                ExportSuperConf(Stn, Path.ChangeExtension(POUXMLFile, ".xml"));
+                if (Stn != null)
+                {
+                    Stn.Export(POUXMLFile);
+                    ExportSuperConf(Stn, Path.ChangeExtension(POUXMLFile, ".xml"));
+                }
 
                 POUXMLFile = Path.GetFileName(POUXMLFile);
 
@@ -474,7 +477,9 @@ namespace S7Exporter
                 // Lookup order is symbolic name (or plain name when none is set), then address,
                 // then plain name. Example: block "FB10" with symbol "Motor" tries "Motor", then
                 // address "FB10", then name "FB10". The first hit wins.
-                S7FileSource Ns = RetrievableSources.GetBlockByName(string.IsNullOrEmpty(B.SymbolicName) ? B.Name : B.SymbolicName);
+                string SymbolicName = null;
+                try { SymbolicName = B.SymbolicName; } catch (Exception) { }
+                S7FileSource Ns = RetrievableSources.GetBlockByName(string.IsNullOrEmpty(SymbolicName) ? B.Name : SymbolicName);
                 S7FileSource Ss= RetrievableSources.GetBlockByName(B.Name);
                 S7FileSource Ds = RetrievableSources.GetBlockByAddress(B.Name);
                 // SCL and GRAPH blocks are written from their stored source text, not generated.
@@ -1097,9 +1102,9 @@ namespace S7Exporter
             }
             else if (M is S7HCOM_XLib.IS7Module)
             {
-                // This is null for modules without IS7Module6. Most of the member reads below are
-                // inside try blocks, so they then fail quietly and the elements around them are
-                // still written.
+                // This is null for modules without IS7Module6. The member reads below are inside
+                // try blocks or test for null, so they then fail quietly and the elements around
+                // them are still written.
                 S7HCOM_XLib.IS7Module6 Md = M as S7HCOM_XLib.IS7Module6;
 
                 File.AppendAllText(Filepath, Ind + "<Module>\n");
@@ -1139,7 +1144,7 @@ namespace S7Exporter
                 catch (Exception) { }
                 File.AppendAllText(Filepath, Ind + "  </SubSystems>\n");
 
-                if (Md.TransferUnits != null && Md.TransferUnits.Count > 0)
+                if (Md?.TransferUnits != null && Md.TransferUnits.Count > 0)
                 {
                     File.AppendAllText(Filepath, Ind + "  <TransferUnits>\n");
                     try
@@ -1342,7 +1347,11 @@ namespace S7Exporter
             }
 
             // "S7BIN" is appended directly, so the stored directory must end with a separator.
-            return T.GetValue("STEP7_Dir").ToString() + "S7BIN";
+            using (L) using (T)
+            {
+                if (T == null) throw new InvalidOperationException("STEP 7 is not installed: its registry key is missing");
+                return T.GetValue("STEP7_Dir").ToString() + "S7BIN";
+            }
         }
 
         #endregion

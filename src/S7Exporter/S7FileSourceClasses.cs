@@ -126,10 +126,10 @@ namespace S7Exporter
                         }
                     }
 
-                    // Example: "\"Motor\":" becomes "Motor" after the colon cut and quote
-                    // stripping; the quote strip assumes a closing quote.
+                    // Example: "\"Motor\":" becomes "motor" after the colon cut; a quoted name is
+                    // taken whole from the line, so "\"Main Motor\"" keeps its space.
                     if (SourceName.Contains(":")) { SourceName = SourceName.Substring(0, SourceName.IndexOf(':')); }
-                    if (SourceName.StartsWith("\"")) { SourceName = SourceName.Substring(1, SourceName.Length - 2); }
+                    if (SourceName.StartsWith("\"")) { SourceName = Line.Split('"')[1]; }
                     Source.Clear();
                     Source.Append(Lines[i]);
 
@@ -150,7 +150,7 @@ namespace S7Exporter
                                 BlockAddress = splits[1];
                                 // Keeps only block-letter and digit characters, so " FB 12 "
                                 // becomes "FB12".
-                                BlockAddress = Regex.Replace(BlockAddress, "[^FCBOD0-9]", "");
+                                BlockAddress = Regex.Replace(BlockAddress, "[^FCBOD0-9]", "", RegexOptions.IgnoreCase);
                             }
                         }
 
@@ -212,7 +212,7 @@ namespace S7Exporter
         /// </summary>
         public bool IsCurrentBlockVersionTheSameThanCode(string BlockName, string Version)
         {
-            S7FileSource sourceFile = sources.ContainsKey(BlockName) ? sources[BlockName] : null;
+            S7FileSource sourceFile = GetBlockByName(BlockName);
             if (sourceFile != null)
             {
                 // Example: "VERSION : 0.1" captures "0.1", compared as text, so "0.10" differs

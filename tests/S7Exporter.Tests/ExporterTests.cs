@@ -161,21 +161,24 @@ namespace S7Exporter.Tests
             XElement Index = Export(@"<Project Name='Plant'>
   <Program Name='P' Type='S7'>
     <Container Name='Blocks'>
-      <Block Name='FB1' Symbol='Motor' Type='S7FB' Language='SCL' />
+      <Block Name='FB1' Symbol='Main Motor' Type='S7FB' Language='SCL' />
       <Block Name='FB20' Symbol='Sequence' Type='S7FB' Language='GRAPH' />
       <Block Name='FC5' Type='S7FC' Language='SCL' />
       <Block Name='FC6' Type='S7FC' Language='SCL' />
     </Container>
   </Program>
 </Project>",
-                "Motor.SCL", "FUNCTION_BLOCK \"Motor\"\nVAR_INPUT\nEND_VAR\nEND_FUNCTION_BLOCK\nFUNCTION FC5 : VOID\nEND_FUNCTION\n",
+                "Motor.SCL", "FUNCTION_BLOCK \"Main Motor\"\nVERSION : 0.2\nVAR_INPUT\nEND_VAR\nEND_FUNCTION_BLOCK\nFUNCTION FC5 : VOID\nEND_FUNCTION\n",
                 "Sources/Seq.GR7", "FUNCTION_BLOCK \"OldSequence\"\nRuntimeBlock: FB 20\nINITIAL_STEP S1:\nEND_FUNCTION_BLOCK\n");
 
             Assert.Equal("FB1:FB:SCL:False:FB1.SCL FB20:FB:GRAPH:False:FB20.GR7 FC5:FC:SCL:False:FC5.SCL", Units(Index.Descendants("Folder").Last()));
-            Assert.Equal("FUNCTION_BLOCK \"Motor\"\nVAR_INPUT\nEND_VAR\nEND_FUNCTION_BLOCK", Output("FB1.SCL"));
+            Assert.Equal("FUNCTION_BLOCK \"Main Motor\"\nVERSION : 0.2\nVAR_INPUT\nEND_VAR\nEND_FUNCTION_BLOCK", Output("FB1.SCL"));
             Assert.StartsWith("FUNCTION_BLOCK \"OldSequence\"\nRuntimeBlock: FB 20", Output("FB20.GR7"));
             Assert.Equal("FUNCTION FC5 : VOID\nEND_FUNCTION", Output("FC5.SCL"));
             Assert.Contains("The block 'FC6' cannot be found, please export it as AWL", Out.ToString());
+            var Sources = new SclAndG7SourcesEnumerator(Path.Combine(Folder, "Project.s7p"));
+            Sources.CollectCode();
+            Assert.False(Sources.IsCurrentBlockVersionTheSameThanCode("Main Motor", "0.1"));
         }
 
         [Fact]
@@ -200,7 +203,9 @@ namespace S7Exporter.Tests
         [Fact]
         public void WritesTheHardwareConfigurationOfTheProgramsStation()
         {
-            Export("<Project Name='Plant'>" + Station + "</Project>");
+            // A second station of the same name is not among the project's stations.
+            Export("<Project Name='Plant'>" + Station + "<Station Name='Station1'><Rack Name='UR'><Module Name='CPU 317'>"
+                + "<Program Name='Second' Type='S7' /></Module></Rack></Station></Project>");
 
             Assert.Equal("Station1", XElement.Load(Path.Combine(OutputFolder, "CPU 315-2 PN_DP.cfg")).Attribute("Name").Value);
             string Configuration = Output("CPU 315-2 PN_DP.xml");
@@ -222,6 +227,7 @@ namespace S7Exporter.Tests
             Assert.Equal("ET 200S", Slave.Element("Name").Value);
             Assert.Equal("3", Slave.Element("PROFIBUSAddress").Value);
             Assert.Equal("DI 4", Slave.Element("Modules").Element("Module").Element("Name").Value);
+            Assert.Empty(Directory.GetFiles(OutputFolder, "CPU 317*"));
         }
 
         [Fact]
