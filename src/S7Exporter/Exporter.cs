@@ -1305,13 +1305,13 @@ namespace S7Exporter
             }
             else if (M is S7HCOM_XLib.IS7SyncDomain)
             {
-                S7HCOM_XLib.IS7SyncDomain S3d = M as S7HCOM_XLib.IS7SyncDomain;
+                S7HCOM_XLib.IS7SyncDomain Sd = M as S7HCOM_XLib.IS7SyncDomain;
 
                 File.AppendAllText(Filepath, Ind + "<SyncDomain>\n");
 
                 try
                 {
-                    File.AppendAllText(Filepath, Ind + "  <Name>" + S3d.Name + "</Name>\n");
+                    File.AppendAllText(Filepath, Ind + "  <Name>" + Sd.Name + "</Name>\n");
                 }
                 catch (Exception) { }
 
