@@ -727,11 +727,9 @@ namespace S7Exporter
                     Val is byte ||
                     Val is uint ||
                     Val is ushort||
-                    Val is uint ||
                     Val is ulong||
                     Val is int||
                     Val is short||
-                    Val is int ||
                     Val is long ||
                     Val is double ||
                     Val is bool)
@@ -798,11 +796,9 @@ namespace S7Exporter
                         AttrVal is byte ||
                         AttrVal is uint ||
                         AttrVal is ushort||
-                        AttrVal is uint ||
                         AttrVal is ulong||
                         AttrVal is int ||
                         AttrVal is short||
-                        AttrVal is int ||
                         AttrVal is long ||
                         AttrVal is double ||
                         AttrVal is bool)
