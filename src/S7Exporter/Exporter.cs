@@ -1334,12 +1334,12 @@ namespace S7Exporter
             // 32-bit one.
             RegistryKey L = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
 
-            RegistryKey T = L.OpenSubKey("SOFTWARE\\\\Siemens\\\\Step7\\\\2.0\\\\General\\\\Paths");
+            RegistryKey T = L.OpenSubKey("SOFTWARE\\Siemens\\Step7\\2.0\\General\\Paths");
 
             if (T == null)
             {
                 // When the first key is missing, the second path is tried.
-                T = L.OpenSubKey("SOFTWARE\\\\Step7\\\\2.0\\\\General\\\\Paths");
+                T = L.OpenSubKey("SOFTWARE\\Step7\\2.0\\General\\Paths");
             }
 
             // "S7BIN" is appended directly, so the stored directory must end with a separator.
