@@ -64,13 +64,13 @@ namespace S7Exporter
     class SclAndG7SourcesEnumerator
     {
         protected Dictionary<string, S7FileSource> sources;
-        protected string ContainingFolder;
+        protected string ProjectPath;
         public S7FileSource[] Blocks { get => sources.Values.ToArray(); }
 
 
         public SclAndG7SourcesEnumerator(string S7ProjectPath)
         {
-            ContainingFolder = S7ProjectPath;
+            ProjectPath = S7ProjectPath;
             sources = null;
         }
 
@@ -203,7 +203,7 @@ namespace S7Exporter
         {
             if (sources != null) return;
             sources = new Dictionary<string, S7FileSource>();
-            CollectIntoFolder(Path.GetDirectoryName(ContainingFolder));
+            CollectIntoFolder(Path.GetDirectoryName(ProjectPath));
         }
 
         /// <summary>
