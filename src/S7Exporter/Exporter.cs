@@ -479,22 +479,22 @@ namespace S7Exporter
                 // address "FB10", then name "FB10". The first hit wins.
                 string SymbolicName = null;
                 try { SymbolicName = B.SymbolicName; } catch (Exception) { }
-                S7FileSource Ns = RetrievableSources.GetBlockByName(string.IsNullOrEmpty(SymbolicName) ? B.Name : SymbolicName);
-                S7FileSource Ss= RetrievableSources.GetBlockByName(B.Name);
-                S7FileSource Ds = RetrievableSources.GetBlockByAddress(B.Name);
+                S7FileSource SymbolSource = RetrievableSources.GetBlockByName(string.IsNullOrEmpty(SymbolicName) ? B.Name : SymbolicName);
+                S7FileSource NameSource = RetrievableSources.GetBlockByName(B.Name);
+                S7FileSource AddressSource = RetrievableSources.GetBlockByAddress(B.Name);
                 // SCL and GRAPH blocks are written from their stored source text, not generated.
                 // Without a matching source the block is skipped and no file is produced.
-                if (Ns != null)
+                if (SymbolSource != null)
                 {
-                    File.WriteAllText(POUXMLFile, Ns.Code);
+                    File.WriteAllText(POUXMLFile, SymbolSource.Code);
                 }
-                else if (Ds != null)
+                else if (AddressSource != null)
                 {
-                    File.WriteAllText(POUXMLFile, Ds.Code);
+                    File.WriteAllText(POUXMLFile, AddressSource.Code);
                 }
-                else if (Ss != null)
+                else if (NameSource != null)
                 {
-                    File.WriteAllText(POUXMLFile, Ss.Code);
+                    File.WriteAllText(POUXMLFile, NameSource.Code);
                 }
                 else
                 {
