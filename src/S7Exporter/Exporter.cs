@@ -78,7 +78,6 @@ namespace S7Exporter
         /// them, so those must run before enumeration or export.
         /// </summary>
         public Exporter()
-            : base()
         {
             SimaticS7Instance = null;
             ExportablePrograms = null;
@@ -371,14 +370,12 @@ namespace S7Exporter
 
             if (POUEntity is DIFFile)
             {
-                DIFFile Hll = POUEntity as DIFFile;
-
-                S7Program HigherLevelFld = Hll.Program;
+                S7Program HigherLevelFld = (POUEntity as DIFFile).Program;
 
                 POUProtected = false;
                 // GetUniqFilePath is used so that two programs with the same name do not overwrite
                 // each other's file.
-                POUXMLFile = (GetUniqFilePath(HigherLevelFld.Name + "_Program_Structure.dif"));
+                POUXMLFile = GetUniqFilePath(HigherLevelFld.Name + "_Program_Structure.dif");
                 POUSCLFile = null;
                 POUName = HigherLevelFld.Name + " Program Structure";
                 POUType = UnitType.Undetermined;
